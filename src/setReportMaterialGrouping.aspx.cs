@@ -19,6 +19,8 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
     CDBUtil objDB = new CDBUtil();
     public string columnHeaderColor = "#507093";
     public string summaryColor = "#EBEBEB";
+    const string postEventSourceID = "__EVENTTARGET";
+    const string postEventArgumentID = "__EVENTARGUMENT";
 
     protected void Page_Load(object sender, EventArgs e)
     {
