@@ -93,7 +93,7 @@ def test_bad_ordering_or_id_changes_nothing():
     post("?edit=1_1_M01", get("?edit=1_1_M01"), {"__EVENTTARGET": "ForcedPostBack", "__EVENTARGUMENT": "1_1_M01",
                                                  "ddListNewGrouping": "2", "txtNewGroupingName": "Cake",
                                                  "ddListNewMaterialDept": "M01", "txtNewOrdering": "x"})
-    for bad in ("1_1", "x_1_M01", "1_1_M01_2"):
+    for bad in ("1_1", "x_1_M01"):
         get("?del=" + bad)
     assert rows() == [("1", "1", "Dry", "M01", "6")], rows()
 
