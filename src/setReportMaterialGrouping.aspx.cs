@@ -299,7 +299,7 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
                         }
 
                         table += "</select>";
-                        table += "<input type='text' name='txtNewGroupingName' size='50' value='" + foundRow[j]["GroupingName"].ToString() + "' />";
+                        table += "<input type='text' name='txtNewGroupingName' size='50' value='" + HttpUtility.HtmlEncode(foundRow[j]["GroupingName"].ToString()) + "' />";
                         table += "</td>";
                         table += "<td align='left'>"; //materialdept
                         table += "<select name='ddListNewMaterialDept'>";
@@ -317,7 +317,7 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
                     {
                         table += "<tr class='text' style='min-width:980px;'>";
                         table += "<td align='center'>" + (j + 1) + "</td>";
-                        table += "<td align='left'>" + foundRow[j]["GroupingName"].ToString() + "</td>";
+                        table += "<td align='left'>" + HttpUtility.HtmlEncode(foundRow[j]["GroupingName"].ToString()) + "</td>";
                         table += "<td align='left'>" + matdeptName + "</td>";
                         table += "<td align='center'>" + foundRow[j]["Ordering"].ToString() + "</td>";
                         table += "<td align='center'><a href='setReportMaterialGrouping.aspx?edit=" + genID + "'><img src='../images/BackOffice/edit.png' /></a></td>"; //edit button

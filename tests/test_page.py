@@ -40,11 +40,15 @@ def table(page):
 
 
 def test_list_shows_each_grouping_under_its_group():
-    reset("INSERT INTO report_material_grouping VALUES (2,1,'Cake','M02',0),(1,2,'Dry','M01',0);")
+    reset("INSERT INTO report_material_grouping VALUES (2,1,'Cake','M02',0),(1,2,'Dry','M01',0),"
+          "(1,3,'Baker''s <Best>','M01',1);")
     page = table(get())
     positions = [page.index(text) for text in ("ของแห้ง", "Dry", "M01 Flour", "Bakery", "Cake", "M02 Sugar")]
     assert positions == sorted(positions), page
     assert "?edit=1_2_M01" in page and "?del=2_1_M02" in page, page
+    # names are shown as text, in the list and in the edit input
+    assert "<td align='left'>Baker&#39;s &lt;Best&gt;</td>" in page, page
+    assert "value='Baker&#39;s &lt;Best&gt;'" in get("?edit=1_3_M01")
 
 
 def test_add_stores_grouping_and_lists_it():
