@@ -303,7 +303,7 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
                         table += "</td>";
                         table += "<td align='left'>"; //materialdept
                         table += "<select name='ddListNewMaterialDept'>";
-                        table += "<option value='" + foundRow[j]["MaterialDeptCode"].ToString() + "'>" + foundRow_matDept[0]["MaterialDeptName"].ToString() + "</option>";
+                        table += "<option value='" + foundRow[j]["MaterialDeptCode"].ToString() + "'>" + (foundRow_matDept.GetUpperBound(0) >= 0 ? foundRow_matDept[0]["MaterialDeptName"].ToString() : foundRow[j]["MaterialDeptCode"].ToString()) + "</option>";
                         table += matDeptOptions;
                         table += "</select>";
                         table += "</td>";
