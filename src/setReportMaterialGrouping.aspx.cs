@@ -125,7 +125,10 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
 
         if (txtOrdering.Text != "")
         {
-            ordering = Convert.ToInt32(txtOrdering.Text);
+            if (!int.TryParse(txtOrdering.Text, out ordering))
+            {
+                return;
+            }
         }
         else
         {
