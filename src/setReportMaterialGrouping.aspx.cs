@@ -236,9 +236,7 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
         table += "<th align='center' style='min-width:50px;'>#</th>";
         if (lang == 2)
         {
-            String[] nameEncoded = new String[2];
-            nameEncoded[0] = "ของแห้ง"; nameEncoded[1] = "Bakery";
-            dName = nameEncoded;
+            dName[0] = "ของแห้ง"; dName[1] = "Bakery";
 
             table += "<th align='center' style='min-width:200px;'>กลุ่มเอกสาร</th>";
             table += "<th align='center' style='min-width:200px;'>วัตถุดิบ</th>";
@@ -248,9 +246,7 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
         }
         else
         {
-            String[] nameEncoded = new String[2];
-            nameEncoded[0] = "Dried Food"; nameEncoded[1] = "Bakery";
-            dName = nameEncoded;
+            dName[0] = "Dried Food"; dName[1] = "Bakery";
             
             table += "<th align='center' style='min-width:200px;'>Document Group</th>";
             table += "<th align='center' style='min-width:200px;'>Material</th>";
