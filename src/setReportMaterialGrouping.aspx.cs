@@ -198,7 +198,6 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
         String matdeptName = "";
         String matDeptOptions = "";
         String activeStr = "";
-        String mydata = "";
         String[] mysplit;
 
         String sql = "SELECT * FROM report_material_grouping ORDER BY ordering,groupingid,subgroupingid,materialdeptcode";
@@ -220,8 +219,7 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
         dataTable = db.List(sql, conn);
         dataTableMatDept = db.List(sqlMatDept, conn);
         dataTableMatDept_notYet = db.List(sqlMatDept_notYet, conn);
-        mydata = id;
-        mysplit = mydata.Split('_');
+        mysplit = id.Split('_');
 
 
         for (int q = 0; q < dataTableMatDept_notYet.Rows.Count; q++)
