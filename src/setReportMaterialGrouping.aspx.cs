@@ -44,7 +44,7 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
             //delete
             if (Request.QueryString.Get("del") != null)
             {
-                id = Request.QueryString.Get("del").ToString();
+                id = Request.QueryString.Get("del");
                 if (id != "")
                 {
                     deleteReportMaterialGrouping(objDB, objConn, id);
@@ -56,7 +56,7 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
             //edit
             if (Request.QueryString.Get("edit") != null)
             {
-                id = Request.QueryString.Get("edit").ToString();
+                id = Request.QueryString.Get("edit");
             }
 
 
@@ -256,11 +256,11 @@ public partial class Preferences_setReportMaterialGrouping : System.Web.UI.Page
 
         for (int i = 0; i < dName.Length; i++)
         {
-            findingStr = "GroupingID = " + dCode[i].ToString();
+            findingStr = "GroupingID = " + dCode[i];
             foundRow = dataTable.Select(findingStr);
 
             table += "<tr class='text'>";
-            table += "<th align='left' colspan='6' style='min-width:980px;background-color:" + summaryColor + ";font-weight:bold;'>" + dName[i].ToString() + "</th>";
+            table += "<th align='left' colspan='6' style='min-width:980px;background-color:" + summaryColor + ";font-weight:bold;'>" + dName[i] + "</th>";
             table += "</tr>";
 
             if (foundRow.GetUpperBound(0) >= 0)
